@@ -1,0 +1,67 @@
+// Stand-in for the Windows Shell's COM automation (Shell32), which does not exist off Windows.
+// It covers only what the Writers library calls: a Folder for a folder or a .zip file, its
+// items, and CopyHere, which extracts a zip's entries (through System.IO.Compression) or copies
+// a folder's files into the target folder, overwriting what is there.
+using System.IO;
+using System.IO.Compression;
+
+namespace Shell32
+{
+    public class Shell
+    {
+        public Folder NameSpace(object vDir)
+        {
+            return new Folder(vDir.ToString());
+        }
+    }
+
+    public class Folder
+    {
+        private readonly string m_strPath;
+
+        public Folder(string strPath)
+        {
+            m_strPath = strPath;
+        }
+
+        public FolderItems Items()
+        {
+            return new FolderItems(m_strPath);
+        }
+
+        /// <summary>
+        /// Copies the items into this folder. The options (progress and prompt flags) do not
+        /// apply here: nothing is shown and existing files are always overwritten.
+        /// </summary>
+        public void CopyHere(object vItem, object vOptions)
+        {
+            string strSource = ((FolderItems)vItem).Path;
+            if (File.Exists(strSource))
+            {
+                using (ZipArchive oZip = ZipFile.OpenRead(strSource))
+                {
+                    foreach (ZipArchiveEntry oEntry in oZip.Entries)
+                    {
+                        string strDest = System.IO.Path.Combine(m_strPath, oEntry.FullName);
+                        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(strDest));
+                        if (oEntry.Name.Length > 0)
+                            oEntry.ExtractToFile(strDest, true);
+                    }
+                }
+                return;
+            }
+            foreach (string strFile in Directory.GetFiles(strSource))
+                File.Copy(strFile, System.IO.Path.Combine(m_strPath, System.IO.Path.GetFileName(strFile)), true);
+        }
+    }
+
+    public class FolderItems
+    {
+        public FolderItems(string strPath)
+        {
+            Path = strPath;
+        }
+
+        public string Path { get; private set; }
+    }
+}
