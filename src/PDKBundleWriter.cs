@@ -567,7 +567,7 @@ namespace Writers
                     if (rows.Length > 0)
                     {
                         DataRow drFileInfo = rows[0];
-                        string strTypeCode = drFileInfo["FileType"].ToString().Trim();
+                        string strTypeCode = drFileInfo["TypeCode"].ToString().Trim();
                         if (strTypeCode.Equals("BIOS"))
                         {
                             lstBiosFiles.Add(drFile);

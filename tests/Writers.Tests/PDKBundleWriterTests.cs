@@ -43,10 +43,18 @@ namespace Writers.Tests
 			Assert.Null(Read(TestFiles.WriteText("<Manifest/>")));
 		}
 
-		[Fact]
-		public void Write_ListsBiosPackagesLast()
+		/// <summary>
+		/// BIOS packages are found by the release table, by the relation to a release table of
+		/// another name, or by the file name when neither is there.
+		/// </summary>
+		[Theory]
+		[InlineData(PDKTableRelations.FileInfoTableName)]
+		[InlineData("Components")]
+		[InlineData(null)]
+		public void Write_ListsBiosPackagesLast(string strComponentsTable)
 		{
-			DataSet ds = new PDKCatalogWriter().Read(TestFiles.Catalog);
+			DataSet ds = strComponentsTable == null ? Read(TestFiles.Catalog)
+				: new PDKCatalogWriter(PDKTableRelations.BundlesTableName, strComponentsTable, null).Read(TestFiles.Catalog);
 			string strTarget = Path.Combine(TestFiles.NewFolder(), "Bundles.xml");
 
 			new PDKBundleWriter(PDKTableRelations.BundlesTableName, ds).Write(strTarget);
