@@ -77,11 +77,8 @@ namespace Utilities.PDK
 			dsData.Tables.Add(CreateTable(PCIDataTableName, strArrPCIDataColumns));
 			dsData.Tables.Add(CreateTable(ReleaseDependenciesTableName, strArrReleaseDependenciesColumns));
 			dsData.Tables.Add(CreateTable(SubComponentsTableName, strArrSubComponentsColumns));
-			dsData.Tables.Add(CreateTable(ReleaseSystemTableName, strArrReleaseSystemColumns));
 			dsData.Tables.Add(CreateTable(ReleaseSystemDependenciesTableName, strArrReleaseSystemDependenciesColumns));
-			dsData.Tables.Add(CreateTable(ReleaseOSesTableName, strArrReleaseOSesColumns));
-			dsData.Tables.Add(CreateTable(ReleaseOSLanguagesTableName, strArrReleaseOSLanguagesColumns));
-			dsData.Tables.Add(CreateTable(ReleaseServicePacksTableName, strArrReleaseServicePacksColumns));
+			AddSystemAndOSTables(dsData);
 		}
 
 		public static void AddReservedNodeTabletoDataSet(ref DataSet dsData)
@@ -97,6 +94,14 @@ namespace Utilities.PDK
 		{
 			dsData.Tables.Add(CreateTable(strBundlesTableName, strArrBundlesColumns));
 			dsData.Tables.Add(CreateTable(BundleContentsTableName, strArrBundleContentsColumns));
+			AddSystemAndOSTables(dsData);
+		}
+
+		/// <summary>
+		/// The system and OS tables, which release and bundle rows share.
+		/// </summary>
+		private static void AddSystemAndOSTables(DataSet dsData)
+		{
 			dsData.Tables.Add(CreateTable(ReleaseSystemTableName, strArrReleaseSystemColumns));
 			dsData.Tables.Add(CreateTable(ReleaseOSesTableName, strArrReleaseOSesColumns));
 			dsData.Tables.Add(CreateTable(ReleaseOSLanguagesTableName, strArrReleaseOSLanguagesColumns));
