@@ -1,7 +1,7 @@
 // Stand-in for the Windows Shell's COM automation (Shell32), which does not exist off Windows.
 // It covers only what the Writers library calls: a Folder for a folder or a .zip file, its
-// items, and CopyHere, which extracts a zip's entries (through System.IO.Compression) or copies
-// a folder's files into the target folder, overwriting what is there.
+// items, and CopyHere, which extracts a zip's entries (through System.IO.Compression) into the
+// target folder, overwriting what is there.
 using System.IO;
 using System.IO.Compression;
 
@@ -35,23 +35,16 @@ namespace Shell32
         /// </summary>
         public void CopyHere(object vItem, object vOptions)
         {
-            string strSource = ((FolderItems)vItem).Path;
-            if (File.Exists(strSource))
+            using (ZipArchive oZip = ZipFile.OpenRead(((FolderItems)vItem).Path))
             {
-                using (ZipArchive oZip = ZipFile.OpenRead(strSource))
+                foreach (ZipArchiveEntry oEntry in oZip.Entries)
                 {
-                    foreach (ZipArchiveEntry oEntry in oZip.Entries)
-                    {
-                        string strDest = System.IO.Path.Combine(m_strPath, oEntry.FullName);
-                        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(strDest));
-                        if (oEntry.Name.Length > 0)
-                            oEntry.ExtractToFile(strDest, true);
-                    }
+                    string strDest = System.IO.Path.Combine(m_strPath, oEntry.FullName);
+                    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(strDest));
+                    if (oEntry.Name.Length > 0)
+                        oEntry.ExtractToFile(strDest, true);
                 }
-                return;
             }
-            foreach (string strFile in Directory.GetFiles(strSource))
-                File.Copy(strFile, System.IO.Path.Combine(m_strPath, System.IO.Path.GetFileName(strFile)), true);
         }
     }
 
