@@ -67,12 +67,15 @@ namespace Writers
                     return null;
             }
 
-            // Can return null when the folder or Package.xml is missing, and the component reader
-            // then receives null.
+            // Null when the folder or Package.xml is missing, and the package then reads as null.
             string strXmlFileLoc = CheckPackageXMLAndAddPath(strTempExtractFolder, strInputFile, strDupFileName);
+            if (strXmlFileLoc == null)
+                return null;
 
             PDKComponentWriter oComponentWriter = new PDKComponentWriter(PDKTableRelations.FileInfoTableName, null);
             DataSet oReadDataSet = oComponentWriter.Read(strXmlFileLoc);
+            if (oReadDataSet == null)
+                return null;
 
             DataTable dt = oReadDataSet.Tables[PDKTableRelations.FileInfoTableName];
             // BaseLocation records the folder holding the original package, so later steps can
@@ -93,8 +96,9 @@ namespace Writers
          
         /// <summary>
         /// Treats the self-extracting executable as a zip archive and copies its entries into a
-        /// folder named after the package through the Windows Shell. The result is always 0, so
-        /// failures show up only as exceptions or missing files.
+        /// folder named after the package through the Windows Shell, and waits until every
+        /// top-level item is there. The result is always 0, so failures show up only as
+        /// exceptions or as a wait for items that never come.
         /// </summary>
         public static int ExtractWindowsDup(string strDupFileName, string strTempDirPath)
         {
@@ -115,6 +119,10 @@ namespace Writers
             // Option flags 4 and 16 added together: no progress dialog, and "yes to all" on
             // overwrite prompts, so the copy does not stop to wait for a user.
             dstFolder.CopyHere(items, 20);
+            // CopyHere returns before the Shell has finished extracting, so wait until every
+            // top-level item of the archive stands in the folder.
+            while (dstFolder.Items().Count < items.Count)
+                System.Threading.Thread.Sleep(100);
             return 0;
         }
 
@@ -207,35 +215,36 @@ namespace Writers
             string strFileContent = srInputFile.ReadToEnd();
             srInputFile.Close();
 
-            BinaryReader oInputFile = new BinaryReader(File.Open(strInputFile, FileMode.Open, FileAccess.Read));
-            BinaryWriter oOutputFile = new BinaryWriter(File.Open(strOutputFile, FileMode.Create));
-
-            if (strFileContent.Contains(strMarker))
+            using (BinaryReader oInputFile = new BinaryReader(File.Open(strInputFile, FileMode.Open, FileAccess.Read)))
+            using (BinaryWriter oOutputFile = new BinaryWriter(File.Open(strOutputFile, FileMode.Create)))
             {
-                // The marker is located in the text decoded by StreamReader, and that character
-                // offset is then used as a byte offset. The two match only while everything before
-                // the marker is single-byte text.
-                int iNewPosition = strFileContent.LastIndexOf(strMarker);
-                int iMarkerOffset = iNewPosition + iMarkerlen;
-
-                byte[] tempByte = new byte[strFileContent.Length];
-
-                // The 2 skips the two characters that follow the marker before the archive bytes
-                // begin.
-                oInputFile.BaseStream.Position = (iMarkerOffset + 2);
-                int iDestLen = (int)oInputFile.BaseStream.Length;
-                if (iDestLen > iMarkerOffset)
+                if (strFileContent.Contains(strMarker))
                 {
-                    // ReadBytes stops at the end of the stream, so asking for the whole length
-                    // reads only the bytes from the current position onward.
-                    tempByte = oInputFile.ReadBytes(iDestLen);
-                    oOutputFile.Write(tempByte);
-                    oOutputFile.Flush();
-                    oOutputFile.Close();
+                    // The marker is located in the text decoded by StreamReader, and that character
+                    // offset is then used as a byte offset. The two match only while everything before
+                    // the marker is single-byte text.
+                    int iNewPosition = strFileContent.LastIndexOf(strMarker);
+                    int iMarkerOffset = iNewPosition + iMarkerlen;
+
+                    byte[] tempByte = new byte[strFileContent.Length];
+
+                    // The 2 skips the two characters that follow the marker before the archive bytes
+                    // begin.
+                    oInputFile.BaseStream.Position = (iMarkerOffset + 2);
+                    int iDestLen = (int)oInputFile.BaseStream.Length;
+                    if (iDestLen > iMarkerOffset)
+                    {
+                        // ReadBytes stops at the end of the stream, so asking for the whole length
+                        // reads only the bytes from the current position onward.
+                        tempByte = oInputFile.ReadBytes(iDestLen);
+                        oOutputFile.Write(tempByte);
+                        oOutputFile.Flush();
+                        oOutputFile.Close();
+                    }
                 }
+                oOutputFile.Close();
+                oInputFile.Close();
             }
-            oOutputFile.Close();
-            oInputFile.Close();
         }
 
         public override void Write(String strTarget)
@@ -283,8 +292,14 @@ namespace Writers
             // With a null resolver, Load does not fetch external DTDs or entities that are named
             // in the extracted file.
             oNewDoc.XmlResolver = null;
-            oNewDoc.Load(oXmlFile);
-            oXmlFile.Close();
+            try
+            {
+                oNewDoc.Load(oXmlFile);
+            }
+            finally
+            {
+                oXmlFile.Close();
+            }
 
             XmlAttribute oMD5HashAttr = oNewDoc.CreateAttribute("hashMD5");
             // The hash is taken from the original package file, not from the extracted XML.

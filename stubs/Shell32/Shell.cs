@@ -1,9 +1,10 @@
 // Stand-in for the Windows Shell's COM automation (Shell32), which does not exist off Windows.
 // It covers only what the Writers library calls: a Folder for a folder or a .zip file, its
-// items, and CopyHere, which extracts a zip's entries (through System.IO.Compression) into the
-// target folder, overwriting what is there.
+// items and their count, and CopyHere, which extracts a zip's entries (through
+// System.IO.Compression) into the target folder, overwriting what is there.
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 
 namespace Shell32
 {
@@ -56,5 +57,20 @@ namespace Shell32
         }
 
         public string Path { get; private set; }
+
+        /// <summary>
+        /// The number of top-level items: the entries of a folder, or the distinct first path
+        /// parts of a zip's entries.
+        /// </summary>
+        public int Count
+        {
+            get
+            {
+                if (Directory.Exists(Path))
+                    return Directory.GetFileSystemEntries(Path).Length;
+                using (ZipArchive oZip = ZipFile.OpenRead(Path))
+                    return oZip.Entries.Select(oEntry => oEntry.FullName.Split('/')[0]).Distinct().Count();
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Data;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using Utilities.PDK;
@@ -35,10 +36,15 @@ namespace Writers.Tests
 		}
 
 		[Fact]
-		public void Read_EmptyOrMissingPathGivesNull()
+		public void Read_EmptyOrMissingPathOrPackageXmlGivesNull()
 		{
 			Assert.Null(new DUPAddition().Read(""));
 			Assert.Null(new DUPAddition().Read(Path.Combine(TestFiles.NewFolder(), "none.BIN")));
+
+			string strNoPackageXml = Path.Combine(TestFiles.NewFolder(), "NOPKG.exe");
+			using (ZipArchive zip = ZipFile.Open(strNoPackageXml, ZipArchiveMode.Create))
+				zip.CreateEntry("readme.txt");
+			Assert.Null(new DUPAddition().Read(strNoPackageXml));
 		}
 
 		[Fact]
