@@ -242,8 +242,6 @@ namespace Writers
                         oOutputFile.Close();
                     }
                 }
-                oOutputFile.Close();
-                oInputFile.Close();
             }
         }
 
