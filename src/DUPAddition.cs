@@ -29,10 +29,9 @@ namespace Writers
             if (!File.Exists(strInputFilePath))
                 return null;
 
-            string strInputFile = strInputFilePath;
             string strDupFileDir = Path.GetDirectoryName(Path.GetFullPath(strInputFilePath));
-            string strDupFileName = Path.GetFileName(strInputFile);
-            string strDupFileNameWithoutExt = Path.GetFileNameWithoutExtension(strInputFile);
+            string strDupFileName = Path.GetFileName(strInputFilePath);
+            string strDupFileNameWithoutExt = Path.GetFileNameWithoutExtension(strInputFilePath);
 
             TemporaryDirectory tempPackDir = new TemporaryDirectory();
             string strTempDirPath = tempPackDir.TempDirectoryString;
@@ -52,7 +51,7 @@ namespace Writers
             int iRet = 0;
             // The extension alone picks the format: ".exe" in any case is treated as a Windows
             // package, and every other extension is treated as a Linux script archive.
-            if (Path.GetExtension(strInputFile).Equals(".EXE", StringComparison.InvariantCultureIgnoreCase))
+            if (Path.GetExtension(strInputFilePath).Equals(".EXE", StringComparison.InvariantCultureIgnoreCase))
             {
                 // The temp root is passed here, not the extract folder, because ExtractWindowsDup
                 // rebuilds the same folder name from the file name itself.
@@ -68,7 +67,7 @@ namespace Writers
             }
 
             // Null when the folder or Package.xml is missing, and the package then reads as null.
-            string strXmlFileLoc = CheckPackageXMLAndAddPath(strTempExtractFolder, strInputFile, strDupFileName);
+            string strXmlFileLoc = CheckPackageXMLAndAddPath(strTempExtractFolder, strInputFilePath, strDupFileName);
             if (strXmlFileLoc == null)
                 return null;
 
@@ -88,9 +87,7 @@ namespace Writers
                 dr["BaseLocation"] = strDupFileDir;
             }
 
-            if (oReadDataSet != null)
-                return oReadDataSet;
-            return null;
+            return oReadDataSet;
         }
 
          
@@ -145,14 +142,14 @@ namespace Writers
             string strgzFilePath = strDirectory + "\\gzip";
             string strtarFilePath = strDirectory + "\\tar";
 
-            string ConvertPathForTar = TarPathModification(strTempExtractFolder);
+            string strTarExtractFolder = TarPathModification(strTempExtractFolder);
 
             string strFileNameWithoutExt = Path.GetFileNameWithoutExtension(strInputFile);
 
             string strDestinationGzFile = strTempExtractFolder + Path.DirectorySeparatorChar + strFileNameWithoutExt + ".tar.gz";
             // tar receives a /cygdrive path with forward slashes, while gzip receives the plain
             // Windows path.
-            string strDestinationTarFile = ConvertPathForTar + Path.AltDirectorySeparatorChar + strFileNameWithoutExt + ".tar";
+            string strDestinationTarFile = strTarExtractFolder + Path.AltDirectorySeparatorChar + strFileNameWithoutExt + ".tar";
 
 
             BinaryFileModificationToTarGz(strInputFile, strDestinationGzFile);
@@ -226,17 +223,15 @@ namespace Writers
                     int iNewPosition = strFileContent.LastIndexOf(strMarker);
                     int iMarkerOffset = iNewPosition + iMarkerlen;
 
-                    byte[] tempByte = new byte[strFileContent.Length];
-
                     // The 2 skips the two characters that follow the marker before the archive bytes
                     // begin.
-                    oInputFile.BaseStream.Position = (iMarkerOffset + 2);
+                    oInputFile.BaseStream.Position = iMarkerOffset + 2;
                     int iDestLen = (int)oInputFile.BaseStream.Length;
                     if (iDestLen > iMarkerOffset)
                     {
                         // ReadBytes stops at the end of the stream, so asking for the whole length
                         // reads only the bytes from the current position onward.
-                        tempByte = oInputFile.ReadBytes(iDestLen);
+                        byte[] tempByte = oInputFile.ReadBytes(iDestLen);
                         oOutputFile.Write(tempByte);
                         oOutputFile.Flush();
                         oOutputFile.Close();
@@ -257,11 +252,10 @@ namespace Writers
         public static string CheckPackageXMLAndAddPath(string strTempDirPath, string strDupPath, string strDestFileName)
         {
             const string kstrXMLFileName = "Package.xml";
-            string strDirPath = strTempDirPath;
-            DirectoryInfo dir = new DirectoryInfo(strDirPath);
+            DirectoryInfo dir = new DirectoryInfo(strTempDirPath);
             if (!dir.Exists)
             {
-                Logger.WriteLine(strDirPath + " doest not Exist");
+                Logger.WriteLine(strTempDirPath + " doest not Exist");
                 return null;
             }
 
@@ -273,7 +267,7 @@ namespace Writers
                 return null;
             }
 
-            string strXmlPath = strDirPath + Path.DirectorySeparatorChar + kstrXMLFileName;
+            string strXmlPath = strTempDirPath + Path.DirectorySeparatorChar + kstrXMLFileName;
             string strNewXmlFile = CreateNewXmlFile(strXmlPath, strDupPath, strDestFileName);
 
             return strNewXmlFile;
@@ -317,9 +311,9 @@ namespace Writers
             XmlNode oDocumentRoot = PDKUtilities.CreatePDKDocumentRootNode(oPackageDoc);
             oPackageDoc.AppendChild(oDocumentRoot);
             // The query is relative to the document node, so the package root element must be
-            // named SoftwareComponent. Otherwise ReadNode is null and the import fails.
-            XmlNode ReadNode = oNewDoc.SelectSingleNode("SoftwareComponent");
-            XmlNode oImportedPackageNode = oPackageDoc.ImportNode(ReadNode, true); //appending the construced one to the new
+            // named SoftwareComponent. Otherwise oComponentNode is null and the import fails.
+            XmlNode oComponentNode = oNewDoc.SelectSingleNode("SoftwareComponent");
+            XmlNode oImportedPackageNode = oPackageDoc.ImportNode(oComponentNode, true); //appending the construced one to the new
             oDocumentRoot.AppendChild(oImportedPackageNode);
 
             // This save replaces the attribute-stamped file written just above, so the final file
