@@ -90,12 +90,12 @@ namespace Writers
                     // Inside a cab the catalog is looked for as Catalog.xml first and then as the
                     // cab's base name with .xml. The first file that exists is used.
                     extractedTarget = string.Format(@"{0}\{1}", tempDir.TempDirectoryString, "Catalog.xml");
-					FileInfo exrtactedInfo = new System.IO.FileInfo(extractedTarget);
-					if(!exrtactedInfo.Exists)
+					FileInfo extractedInfo = new System.IO.FileInfo(extractedTarget);
+					if(!extractedInfo.Exists)
 					{
 						extractedTarget = string.Format(@"{0}\{1}", tempDir.TempDirectoryString, Path.GetFileNameWithoutExtension(catalogFile.FullName) + ".xml");
-						exrtactedInfo = new System.IO.FileInfo(extractedTarget);
-						if(!exrtactedInfo.Exists)
+						extractedInfo = new System.IO.FileInfo(extractedTarget);
+						if(!extractedInfo.Exists)
 						{
 							throw new FileNotFoundException("Catalog File Not Found In Cab", strTarget);
 						}
@@ -161,29 +161,28 @@ namespace Writers
 			XmlDocument manifestDoc = new XmlDocument();
 			manifestDoc.Load(strTarget);
 			//make sure manifest exists, if not throw an argumenty exception
-			XmlNode node1 = manifestDoc.SelectSingleNode("./Manifest");
-			if(node1 == null)
+			XmlNode manifestNode = manifestDoc.SelectSingleNode("./Manifest");
+			if(manifestNode == null)
 			{
 				throw new System.ArgumentException("Manifest Node Not Found, XML Provided Is Not A Properly Formatted Repository");
 			}
 			// dateTime is required on Manifest, and a missing one throws here. The other
 			// attributes are optional and leave earlier values unchanged when absent.
-			string strDateTime = node1.Attributes["dateTime"].Value;
-			m_strDate = strDateTime;
+			m_strDate = manifestNode.Attributes["dateTime"].Value;
 			
-			if(node1.Attributes["releaseID"] != null)
+			if(manifestNode.Attributes["releaseID"] != null)
 			{
-				this.m_strReleaseID = node1.Attributes["releaseID"].Value;
+				this.m_strReleaseID = manifestNode.Attributes["releaseID"].Value;
 			}
             
-            if(node1.Attributes["baseLocation"] != null)
+            if(manifestNode.Attributes["baseLocation"] != null)
 			{
-				this.m_strBaseLocation = node1.Attributes["baseLocation"].Value;
+				this.m_strBaseLocation = manifestNode.Attributes["baseLocation"].Value;
 			}
 
-            if (node1.Attributes["name"] != null)
+            if (manifestNode.Attributes["name"] != null)
             {
-                this.m_strName = node1.Attributes["name"].Value;
+                this.m_strName = manifestNode.Attributes["name"].Value;
             }
 
 			//get the description if its there
@@ -299,12 +298,12 @@ namespace Writers
             //get the document that owns the root node
             XmlDocument doc = root.OwnerDocument;
             //iterate over the inv col nodes, appending the items into the destination XMLdoc nodes
-            foreach (XmlNode node1 in invColNodes)
+            foreach (XmlNode invColNode in invColNodes)
             {
                 // The nodes belong to another XmlDocument, so they must be imported with their
                 // children before they can be appended.
-                XmlNode node = doc.ImportNode(node1, true);
-                root.AppendChild(node);
+                XmlNode importedNode = doc.ImportNode(invColNode, true);
+                root.AppendChild(importedNode);
             }
         }
 
@@ -323,10 +322,10 @@ namespace Writers
             XmlDocument doc = root.OwnerDocument;
 			
             //iterate over the bundles, appending the items into the destination XMLdoc nodes
-			foreach (XmlNode node1 in bundleNodes)
+			foreach (XmlNode bundleNode in bundleNodes)
 			{
-                XmlNode node = doc.ImportNode(node1, true);
-				root.AppendChild(node);
+                XmlNode importedNode = doc.ImportNode(bundleNode, true);
+				root.AppendChild(importedNode);
 			}
         }
 
@@ -343,10 +342,10 @@ namespace Writers
             //get the document that owns the root node
             XmlDocument doc = root.OwnerDocument;
             //iterate over the components, appending the items into the destination XMLdoc nodes
-            foreach (XmlNode node1 in componentNodes)
+            foreach (XmlNode componentNode in componentNodes)
             {
-                XmlNode node = doc.ImportNode(node1, true);
-                root.AppendChild(node);
+                XmlNode importedNode = doc.ImportNode(componentNode, true);
+                root.AppendChild(importedNode);
             }
         }
       
