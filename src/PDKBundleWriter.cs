@@ -92,19 +92,19 @@ namespace Writers
                 string strBundlePath = node.Attributes["path"].Value;
                 TableOperations.AddValueToDataRow(ref drBundle, "path", strBundlePath);
 
-                XmlNode nodeTemp = node.SelectSingleNode("./Name/Display");
-                string strBundleName = nodeTemp.InnerText;
+                XmlNode nodeName = node.SelectSingleNode("./Name/Display");
+                string strBundleName = nodeName.InnerText;
                 TableOperations.AddValueToDataRow(ref drBundle, "Display", strBundleName);
 
                 XmlNode nodeDescription = node.SelectSingleNode("./Description/Display");
-                if (nodeDescription is XmlNode)
+                if (nodeDescription != null)
                 {
                     string strBundleDescription = nodeDescription.InnerText;
                     TableOperations.AddValueToDataRow(ref drBundle, "Description", strBundleDescription);
                 }
 
                 XmlNode nodeCategory = node.SelectSingleNode("./Category/Display");
-                if (nodeCategory is XmlNode)
+                if (nodeCategory != null)
                 {
                     string strBundleCategory = nodeCategory.InnerText;
                     TableOperations.AddValueToDataRow(ref drBundle, "CategoryDisplay", strBundleCategory);
@@ -116,7 +116,7 @@ namespace Writers
                     string strBrandID = "";
                     string strBrandAbbr = "";
                     string strBrandName = "";
-                    if (nodeBrand is XmlNode)
+                    if (nodeBrand != null)
                     {
                         strBrandID = nodeBrand.Attributes["key"].Value;
                         strBrandAbbr = nodeBrand.Attributes["prefix"].Value;
@@ -127,7 +127,7 @@ namespace Writers
                     XmlNode nodeModel = nodeBrand.SelectSingleNode("./Model");
                     string strModelID = "";
                     string strModelName = "";
-                    if (nodeModel is XmlNode)
+                    if (nodeModel != null)
                     {
                         strModelID = nodeModel.Attributes["systemID"].Value;
                         XmlNode nodeModelDisplay = nodeModel.SelectSingleNode("./Display");
@@ -167,7 +167,7 @@ namespace Writers
                 }
 
                 XmlNode nodeRevisionHistory = node.SelectSingleNode("./RevisionHistory/Display");
-                if (nodeRevisionHistory is XmlNode)
+                if (nodeRevisionHistory != null)
                 {
                     string strRevisionHistory = nodeRevisionHistory.InnerText;
                     TableOperations.AddValueToDataRow(ref drBundle, "RevisionHistory", strRevisionHistory);
@@ -272,7 +272,7 @@ namespace Writers
             {
                 XmlDocument doc = XmlUtilites.GenerateEmptyUTF16XmlDocument();
                 XmlNode node = GenerateBundleNode(dr, doc);
-                if (node is XmlNode)
+                if (node != null)
                 {
                     doc.AppendChild(node);
                     lstDocuments.Add(doc);
@@ -297,7 +297,7 @@ namespace Writers
             foreach (DataRow dr in tblBundles.Rows)
             {
                 XmlNode eleBundle = GenerateBundleNode(dr, doc);
-                if (eleBundle is XmlNode)
+                if (eleBundle != null)
                     eleRoot.AppendChild(eleBundle);
             }
             return doc;
@@ -333,7 +333,7 @@ namespace Writers
             eleBundle.AppendChild(eleCat);
 
             XmlNode eleTargetSys = GenerateTargetSystems(drBundle, m_dsData, doc);
-            if (eleTargetSys is XmlNode)
+            if (eleTargetSys != null)
                 eleBundle.AppendChild(eleTargetSys);
 
             XmlNode eleOSs = PDKComponentWriter.CreateOperatingSystemsNode("TargetOSes", drBundle["BundleID"].ToString(), m_dsData, doc);
@@ -415,7 +415,7 @@ namespace Writers
 
         private static XmlNode GenerateTargetSystems(DataRow drBundle, DataSet dsData, XmlDocument doc)
         {
-            XmlElement elenodeTargetSys = doc.CreateElement("TargetSystems");
+            XmlElement eleTargetSys = doc.CreateElement("TargetSystems");
             DataTable dtBundleSys = dsData.Tables[PDKTableRelations.ReleaseSystemTableName];
             // Quotes are doubled so that an ID containing ' still forms a valid DataTable filter.
             DataRow[] drBrands = dtBundleSys.Select("ReleaseID='" + drBundle["BundleID"].ToString().Replace("'", "''") + "'");
@@ -442,7 +442,7 @@ namespace Writers
 
                 eleBrand.AppendChild(eleBrandDisplay);
 
-                XmlElement eleSystem = doc.CreateElement("Model");
+                XmlElement eleModel = doc.CreateElement("Model");
                 int iModelLength = strModelID.Length;
                 // Only odd-length IDs are padded, and only by one zero. For example, "43F" becomes
                 // "043F", while "43" stays "43".
@@ -451,17 +451,17 @@ namespace Writers
                     strModelID = "0" + strModelID; //this is needed because 0x043F is written as 43F. We need it to be 043F
                 }
 
-                eleSystem.SetAttribute("systemID", strModelID);
+                eleModel.SetAttribute("systemID", strModelID);
 
-                XmlElement eleModel = doc.CreateElement("Display");
-                eleModel.SetAttribute("lang", "en");
-                eleModel.InnerText = strModelName;
-                eleSystem.AppendChild(eleModel);
+                XmlElement eleModelDisplay = doc.CreateElement("Display");
+                eleModelDisplay.SetAttribute("lang", "en");
+                eleModelDisplay.InnerText = strModelName;
+                eleModel.AppendChild(eleModelDisplay);
 
-                eleBrand.AppendChild(eleSystem);
-                elenodeTargetSys.AppendChild(eleBrand);
+                eleBrand.AppendChild(eleModel);
+                eleTargetSys.AppendChild(eleBrand);
             }
-            return elenodeTargetSys;
+            return eleTargetSys;
         }
 
         /// <summary>
@@ -583,8 +583,8 @@ namespace Writers
                 for (int i = 0; i < drLstFiles.Count; i++)
                 {
                     DataRow drFile = drLstFiles[i];
-                    string strFormat = drFile["FileName"].ToString();
-                    if (strFormat.Contains("BIOS"))
+                    string strFileName = drFile["FileName"].ToString();
+                    if (strFileName.Contains("BIOS"))
                     {
                         lstBiosFiles.Add(drFile);
                         drLstFiles.Remove(drFile);
