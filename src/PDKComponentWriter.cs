@@ -25,7 +25,6 @@ namespace Writers
 
 		public PDKComponentWriter(string strReleaseDataTableName, DataSet dsData)
 		{
-			m_strReleaseDataTableName = "None";
 			m_strReleaseDataTableName = strReleaseDataTableName;
 			if( dsData != null)
 			{
@@ -159,8 +158,6 @@ namespace Writers
 
 			foreach( DataRow release in dtReleases.Rows )
 			{
-				string strFileType = release["FileTypeCode"].ToString().Trim();
-
 				XmlNode softwareComponent = GenCatalogSoftwareComponent( release, xmlDoc );
 
 				//Start Modifications to generate output version independent tags. 
@@ -170,9 +167,8 @@ namespace Writers
 
 				//The devices are required to be containing all the smaller nodes PCIInfo, Prereqs, SubComponent and Display. Hence they should have already been appeneded.
 				//All, the rest of the nodes need to be appended.
-				foreach( object supportedDevices in alSupportedDevices )
+				foreach( XmlNode node in alSupportedDevices )
 				{
-					XmlNode node = (XmlNode) supportedDevices;
 					softwareComponent.AppendChild( node );
 				}
 
@@ -188,9 +184,8 @@ namespace Writers
 				ArrayList alReservedNodes = CreateReservedNode( release, pdkDataSet, xmlDoc );
 				if(alReservedNodes != null)
 				{
-					foreach( object reservedNode in alReservedNodes )
+					foreach( XmlNode node in alReservedNodes )
 					{
-						XmlNode node = (XmlNode) reservedNode;
 						softwareComponent.AppendChild( node );
 					}
 				}
@@ -227,7 +222,7 @@ namespace Writers
 			XmlNode displayNode = component.SelectSingleNode( "Name/Display" );
 
 			// IData supports only 255 characters
-			if( displayNode != null & displayNode.InnerText.ToString().Length > 255 )
+			if( displayNode != null & displayNode.InnerText.Length > 255 )
 			{
 				Logger.WriteLine("\t Trimming text for release: " + releaseIDNode.Value);
 				string xmlData = displayNode.InnerText;
@@ -639,14 +634,14 @@ namespace Writers
 				DataRow drData = dtData.NewRow();
 
 				string strPCIDeviceID = pciNode.Attributes[ "deviceID"].Value;
-				string strPCIVendoID = pciNode.Attributes[ "vendorID"].Value;
+				string strPCIVendorID = pciNode.Attributes[ "vendorID"].Value;
 				string strPCISubsystemID = pciNode.Attributes[ "subDeviceID"].Value;
 				//Prepend a 0 when the number of characters is odd
 				
-				int strLength = strPCISubsystemID.Length;
+				int iLength = strPCISubsystemID.Length;
 				// Odd-length subsystem IDs are padded with a leading zero so that they hold whole
 				// bytes. For example, "A3F" becomes "0A3F". Even lengths are kept as they are.
-				if(strLength%2 != 0 )
+				if(iLength%2 != 0 )
 					strPCISubsystemID = "0"+strPCISubsystemID;
 				
 				string strPCISubsystemVendorID = pciNode.Attributes["subVendorID"].Value;
@@ -654,7 +649,7 @@ namespace Writers
 
 				drData = AddValue( drData, "DeviceGenID", strDeviceID);
 				drData = AddValue( drData, "PCIDeviceID", strPCIDeviceID);
-				drData = AddValue( drData, "PCIVendorID", strPCIVendoID);
+				drData = AddValue( drData, "PCIVendorID", strPCIVendorID);
 				drData = AddValue( drData, "PCISubsystemID", strPCISubsystemID);
 				drData = AddValue( drData, "PCISubsystemVendorID", strPCISubsystemVendorID);
 
@@ -699,24 +694,23 @@ namespace Writers
 			
 			// Splits the path at the last '/'. For "a/b/file.exe", FileName becomes "file.exe" and
 			// SubFilelibDir becomes "a/b". A path with no slash has an empty directory.
-			int fremMarker = strFilePath.LastIndexOf('/');
-			string strFileName = strFilePath.Substring(fremMarker+1);
+			int slashMarker = strFilePath.LastIndexOf('/');
+			string strFileName;
 
-			if( -1 == fremMarker )
+			if( -1 == slashMarker )
 			{
 				strFileName = strFilePath;
 				strFilePath = "";
 			}
 			else
 			{
-				strFileName = strFilePath.Substring(fremMarker+1);
-				strFilePath = strFilePath.Substring(0,fremMarker);
+				strFileName = strFilePath.Substring(slashMarker+1);
+				strFilePath = strFilePath.Substring(0,slashMarker);
 			}
 
 			newReleaseFile =  AddValue( newReleaseFile, "FileName", strFileName);
 			
-			string strReleaseFileLibDir = strFilePath;
-			newReleaseFile = AddValue( newReleaseFile, "SubFilelibDir", strReleaseFileLibDir);
+			newReleaseFile = AddValue( newReleaseFile, "SubFilelibDir", strFilePath);
 
 			string strFileType = softwareComponent.Attributes[ "packageType" ].Value;
 			newReleaseFile = AddValue( newReleaseFile, "FileTypeCode", strFileType);
@@ -781,14 +775,13 @@ namespace Writers
 
 			newReleaseFile =AddValue( newReleaseFile, "PluginDescription", strPluginDescription);
 
- 			string strLibCode = softwareComponent.SelectSingleNode( "./Category" ).Attributes[ "value" ].Value;
-			newReleaseFile =AddValue( newReleaseFile, "SubCode", strLibCode );
+ 			string strSubCode = softwareComponent.SelectSingleNode( "./Category" ).Attributes[ "value" ].Value;
+			newReleaseFile =AddValue( newReleaseFile, "SubCode", strSubCode );
 
-			string strSubCode = softwareComponent.SelectSingleNode( "./Category/Display" ).InnerText;
-			newReleaseFile =AddValue( newReleaseFile, "LibraryName", strSubCode );
+			string strLibraryName = softwareComponent.SelectSingleNode( "./Category/Display" ).InnerText;
+			newReleaseFile =AddValue( newReleaseFile, "LibraryName", strLibraryName );
 
-			string strExternalPromoDate = strReleaseCreateTime;
-			newReleaseFile = AddValue( newReleaseFile, "ExternalPromoDate",strExternalPromoDate );
+			newReleaseFile = AddValue( newReleaseFile, "ExternalPromoDate",strReleaseCreateTime );
 
 			newReleaseFile = AddValue( newReleaseFile, "ShortName", strShortTitle );
 
@@ -829,7 +822,7 @@ namespace Writers
 			string strLocationPath = "";
 
 			if( drReleaseFileData["SubFilelibDir"].ToString().Trim().Length > 0)
-				strLocationPath = drReleaseFileData["SubFilelibDir"].ToString().Trim()+(char)'/' + strFileName;
+				strLocationPath = drReleaseFileData["SubFilelibDir"].ToString().Trim()+'/' + strFileName;
 			else
 				strLocationPath = strFileName;
 
@@ -1013,9 +1006,8 @@ namespace Writers
 
 
 			ArrayList alDependencies = GetDependencies( drReleaseRow, drDeviceRow["DeviceGenID"].ToString().Trim(),dsData, doc );
-			foreach( object dependency in alDependencies )
+			foreach( XmlElement dependencyElement in alDependencies )
 			{
-				XmlElement dependencyElement = (XmlElement)dependency;
 				// BIOS dependencies are left out at device level. For BIOS releases they are
 				// written under each Model in CreateSupportedSystemsNode instead.
 				if(!dependencyElement.Attributes["componentType"].Value.Equals("BIOS"))
@@ -1028,9 +1020,8 @@ namespace Writers
 			ArrayList alSubComponents = GetSubComponents( drDeviceRow["DeviceGenID"].ToString().Trim(), drReleaseRow, dsData, doc );
 			if( alSubComponents != null )
 			{
-				foreach( object subCompNode in alSubComponents )
+				foreach( XmlElement subCompElement in alSubComponents )
 				{
-					XmlElement subCompElement= (XmlElement)subCompNode;
 					deviceNode.AppendChild( subCompElement );
 				}
 			}
@@ -1077,7 +1068,6 @@ namespace Writers
 			bool bIsEmbedded = false;
 			foreach( DataRow drDevice in drDevices )
 			{
-				string strDeviceID = drDevice["DeviceGenID"].ToString().Trim();
 				XmlNode deviceNode = CreateDeviceNode( drReleaseData, drDevice, dsData, doc, ref bIsEmbedded );
 
 				if( deviceNode != null )
@@ -1261,8 +1251,6 @@ namespace Writers
 			}
 			else
 				strServicePackVersion = "0";
-
-			return ;
 		}
 
 		public static string GetServicePackVersionFromDescription( string strServicePackDescription )
@@ -1365,16 +1353,16 @@ namespace Writers
 			ArrayList brandNodes = new ArrayList();
 			foreach( DataRow drSystem in drSystems )
 			{
-				string strBiosId = drSystem["BrandID"].ToString().Trim();
+				string strBrandID = drSystem["BrandID"].ToString().Trim();
 				string strBrandPrefix = drSystem["BrandAbbrev"].ToString().Trim();
 
 				// A brand is identified by its ID and prefix together. Each distinct pair gets one
 				// Brand node, in the order it is first seen.
-				string getKey = strBiosId + strBrandPrefix;
-				if(!brandKeys.Contains(getKey))
+				string strBrandKey = strBrandID + strBrandPrefix;
+				if(!brandKeys.Contains(strBrandKey))
 				{
 					XmlElement brandnode = doc.CreateElement("Brand");
-					brandnode.SetAttribute("key",strBiosId);
+					brandnode.SetAttribute("key",strBrandID);
 					brandnode.SetAttribute("prefix",strBrandPrefix);
 
 					XmlElement displaynode = doc.CreateElement("Display");
@@ -1384,7 +1372,7 @@ namespace Writers
 					displaynode.AppendChild(displayDataSection);
 
 					brandnode.AppendChild(displaynode);
-					brandKeys.Add(getKey);
+					brandKeys.Add(strBrandKey);
 					brandNodes.Add(brandnode);
 				}
 			}
@@ -1418,9 +1406,8 @@ namespace Writers
 					// A null device ID makes GetDependencies return every dependency of the
 					// release. Then only those with the BIOS type are kept for this model.
 					ArrayList alBiosDependencies = GetDependencies( drReleaseData, null , dsData, doc );
-					foreach( object alBiosDependency in alBiosDependencies )
+					foreach( XmlElement biosDependency in alBiosDependencies )
 					{
-						XmlElement biosDependency = (XmlElement)alBiosDependency;
 						if(biosDependency.Attributes["componentType"].Value.Equals("BIOS"))
 							modelNode.AppendChild( biosDependency );
 					}
@@ -1431,15 +1418,13 @@ namespace Writers
 				{
 					//System Dependency node, 
 					ArrayList alSystemDependencies = GetSystemDependencies( drReleaseData, drSystem["BIOSID"].ToString().Trim(), dsData, doc );
-					foreach( object alSystemDependency in alSystemDependencies )
+					foreach( XmlElement systemDependency in alSystemDependencies )
 					{
-						XmlElement systemDependency = (XmlElement)alSystemDependency;
-						
 						modelNode.AppendChild( systemDependency );
 					}
 				}
 
-				string strBiosID = drSystem["BrandID"].ToString().Trim();
+				string strBrandID = drSystem["BrandID"].ToString().Trim();
 				string strBrandPrefix = drSystem["BrandAbbrev"].ToString().Trim();
 				XmlElement checkNode= null; 
 
@@ -1448,14 +1433,13 @@ namespace Writers
 				foreach(object brd in brandNodes)
 				{
 					checkNode = (XmlElement) brd;
-					if( strBiosID.Equals( checkNode.Attributes["key"].Value)  && strBrandPrefix.Equals(checkNode.Attributes["prefix"].Value))
+					if( strBrandID.Equals( checkNode.Attributes["key"].Value)  && strBrandPrefix.Equals(checkNode.Attributes["prefix"].Value))
 						break;
 				}
 				checkNode.AppendChild(modelNode);
 			}
-			foreach(object brd in brandNodes)
+			foreach(XmlElement brandNode in brandNodes)
 			{
-				XmlElement brandNode= (XmlElement) brd;
 				systemsSupported.AppendChild(brandNode);
 			}
 			return systemsSupported;
@@ -1580,7 +1564,6 @@ namespace Writers
 			if( drReservedInfo.Length == 0 ) return null;
 
 			XmlElement reservedNode = doc.CreateElement( "Reserved" );
-			ArrayList dataNodes = new ArrayList();
 			
 			foreach( DataRow drReservedRow in drReservedInfo )
 			{
