@@ -61,8 +61,7 @@ namespace Writers
             //if there is no data to Write throw an argument exception
             if (m_dsData == null)
             {
-                System.ArgumentNullException nullEx = new System.ArgumentNullException("null RelatedDataSet, PDK InvCol Writer needs RelatedDataSet object to write documents, otherwise it can only read them. Please set RelatedDataSet object");
-                throw nullEx;
+                throw new System.ArgumentNullException("null RelatedDataSet, PDK InvCol Writer needs RelatedDataSet object to write documents, otherwise it can only read them. Please set RelatedDataSet object");
             }
 
             //using the data provided in the constructor we generate a 
@@ -152,8 +151,7 @@ namespace Writers
             //else return a doc containing just a root node
             if(m_dsData.Tables.Contains(m_strInvColTableName))
             {
-                DataSet ds = m_dsData;
-                DataTable dt = ds.Tables[m_strInvColTableName];
+                DataTable dt = m_dsData.Tables[m_strInvColTableName];
  
                 //iterate over the rows, adding them into the destination XMLdoc
                 //nodes
@@ -181,17 +179,17 @@ namespace Writers
             // date, so daylight saving applies to that date and not to today.
             TimeZone localZone = TimeZone.CurrentTimeZone;
             string localTime = dateTime.ToString("s", System.Globalization.DateTimeFormatInfo.InvariantInfo);
-            string LocalOffset = localZone.GetUtcOffset(dateTime).ToString();
+            string localOffset = localZone.GetUtcOffset(dateTime).ToString();
 
             // TimeSpan.ToString already puts a minus sign on negative offsets, so only positive
             // ones need a plus sign added.
-            if (LocalOffset.StartsWith("-"))
+            if (localOffset.StartsWith("-"))
             {
-                localTime = localTime + LocalOffset;
+                localTime = localTime + localOffset;
             }
             else
             {
-                localTime = localTime + "+" + LocalOffset;
+                localTime = localTime + "+" + localOffset;
             }
             // This drops the trailing ":ss" of the offset. For example, 2008-03-04T05:06:07 with
             // an offset of 01:00:00 becomes "2008-03-04T05:06:07+01:00:00", which is cut to
@@ -243,8 +241,8 @@ namespace Writers
             strDateTime = invColComponent.Attributes["dateTime"].Value;
             // Parsing and then formatting stores the date in the current culture's default format.
             // The value must parse again in that same culture when it is written back.
-            DateTime dateTimeDateTime = DateTime.Parse(strDateTime);
-            strDateTime = dateTimeDateTime.ToString();
+            DateTime parsedDateTime = DateTime.Parse(strDateTime);
+            strDateTime = parsedDateTime.ToString();
             row = AddValue(row, "DateTime", strDateTime);
 
             //fill in realease date
@@ -307,7 +305,7 @@ namespace Writers
 		/// <returns>A populated, but detached XML representation of the InventoryComponent</returns>
         private XmlNode GenInvColComponent(DataRow drInvColData, XmlDocument doc)
         {
-            XmlElement InventoryComponent = doc.CreateElement("InventoryComponent");
+            XmlElement inventoryComponent = doc.CreateElement("InventoryComponent");
             
             // ToString on a DBNull cell gives an empty string, so optional columns are written as
             // empty attributes. The two date columns would then fail to parse.
@@ -327,17 +325,17 @@ namespace Writers
             strDateTime = PDKInvColWriter.GetDateTime(dateTime);
 
             // The schema version is fixed at 1.0 and is not stored in the row.
-            InventoryComponent.SetAttribute("schemaVersion", "1.0");
-            InventoryComponent.SetAttribute("releaseID", strReleaseID);
-            InventoryComponent.SetAttribute("hashMD5", strHashMD5);
-            InventoryComponent.SetAttribute("path", strPath);
-            InventoryComponent.SetAttribute("dateTime", strDateTime);
-            InventoryComponent.SetAttribute("releaseDate", strReleaseDate);
-            InventoryComponent.SetAttribute("vendorVersion", strVendorVersion);
-            InventoryComponent.SetAttribute("torritixVersion", strTorritixVersion);
-            InventoryComponent.SetAttribute("osCode", strOSCode);
+            inventoryComponent.SetAttribute("schemaVersion", "1.0");
+            inventoryComponent.SetAttribute("releaseID", strReleaseID);
+            inventoryComponent.SetAttribute("hashMD5", strHashMD5);
+            inventoryComponent.SetAttribute("path", strPath);
+            inventoryComponent.SetAttribute("dateTime", strDateTime);
+            inventoryComponent.SetAttribute("releaseDate", strReleaseDate);
+            inventoryComponent.SetAttribute("vendorVersion", strVendorVersion);
+            inventoryComponent.SetAttribute("torritixVersion", strTorritixVersion);
+            inventoryComponent.SetAttribute("osCode", strOSCode);
 
-			return InventoryComponent;
+			return inventoryComponent;
         }
 	    #endregion
 	}
